@@ -24,8 +24,8 @@ namespace ChaCha20.Tests
                 Console.SetOut(original);
             }
 
-            return output.ToString().Split('\n').Where(line => line.Contains(':'))
-                .ToLookup(line => line[..line.IndexOf(':')].Trim(), line => line[(line.IndexOf(':') + 1)..].Trim());
+            return output.ToString().Split('\n').Select(line => line.Split(':', 2)).Where(parts => parts.Length == 2)
+                .ToLookup(parts => parts[0].Trim(), parts => parts[1].Trim());
         }
 
         [Fact]
