@@ -8,8 +8,6 @@ using System.Text;
 namespace ChaCha20
 {
     /// <summary>
-    /// (Task 2.1.2)
-    /// 
     /// Demonstration of the ChaCha20-Poly1305 algorithm.
     /// </summary>
     internal class Program
