@@ -42,13 +42,13 @@ namespace ChaCha20
 
             try
             {
-                byte[] inputBytes = System.Text.Encoding.UTF8.GetBytes(plain);
+                byte[] inputBytes = Encoding.UTF8.GetBytes(plain);
 
                 ChaCha20Poly1305 cipher = new();
                 int macSize = 128;
                 byte[] nonce = new byte[12];
-                System.Array.Copy(Convert.FromHexString(iv), nonce, 12);
-                byte[] aadData = System.Text.Encoding.UTF8.GetBytes(data);
+                Array.Copy(Convert.FromHexString(iv), nonce, 12);
+                byte[] aadData = Encoding.UTF8.GetBytes(data);
                 CipherKeyGenerator keyGenerator = new();
                 keyGenerator.Init(new KeyGenerationParameters(new SecureRandom(), keySize));
                 KeyParameter keyParameter = keyGenerator.GenerateKeyParameter();
