@@ -60,7 +60,6 @@ namespace ChaCha20
                 byte[] cipherBytes = new byte[outSize];
                 int outLen = cipher.ProcessBytes(inputBytes, 0, inputBytes.Length, cipherBytes, 0);
                 cipher.DoFinal(cipherBytes, outLen);
-                byte[] cipherBytesBackup = cipherBytes;
 
                 // Decryption
                 cipher.Init(false, parameters);
@@ -78,8 +77,8 @@ namespace ChaCha20
                 Console.WriteLine("Key:\t\t\t{0} [{1}]", Convert.ToHexString(keyParameter.GetKey()), Convert.ToBase64String(keyParameter.GetKey()));
                 Console.WriteLine("Additional data:\t{0}", data);
 
-                Console.WriteLine("\nCipher (hex):\t\t{0}", Convert.ToHexString(cipherBytesBackup));
-                Console.WriteLine("Cipher (Base64):\t{0}", Convert.ToBase64String(cipherBytesBackup));
+                Console.WriteLine("\nCipher (hex):\t\t{0}", Convert.ToHexString(cipherBytes));
+                Console.WriteLine("Cipher (Base64):\t{0}", Convert.ToBase64String(cipherBytes));
 
                 Console.WriteLine("\nPlain:\t\t\t{0}", Encoding.UTF8.GetString(plainBytes));
             }
